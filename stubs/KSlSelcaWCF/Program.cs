@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Mail;
 using System.ServiceModel;
+using System.ServiceModel.Description;
 using KSlSelcaBD.ServiceReference;
 using Mono.Data.Sqlite;
 
@@ -43,6 +44,8 @@ namespace KSlSelcaWCF
             }
             ServiceHost host = new ServiceHost(typeof(Server));
             host.AddServiceEndpoint(typeof(IKSlSelcaWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/IKSlSelcaWCF");
+            // Mono serves only ten sessions at a time unless told otherwise.
+            host.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentCalls = 100, MaxConcurrentSessions = 100 });
             host.Open();
             return host;
         }

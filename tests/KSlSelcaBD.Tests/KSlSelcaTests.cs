@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -16,6 +17,11 @@ namespace KSlSelcaBD.Tests
     {
         public readonly string Port, MailDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         public ServiceHost Host;
+        /// <summary>
+        /// Keeps every client and its session open to the end of the run: Mono's listener loses a
+        /// connection that arrives while another session of the same host is closing.
+        /// </summary>
+        public readonly List<KSlSelca> Clients = new List<KSlSelca>();
 
         public ServerFixture()
         {
@@ -51,6 +57,7 @@ namespace KSlSelcaBD.Tests
         KSlSelca Connect(bool login = true)
         {
             KSlSelca client = new KSlSelca();
+            server.Clients.Add(client);
             client.Set_Appserver("localhost", server.Port);
             object dataOut;
             string error;
@@ -197,6 +204,7 @@ namespace KSlSelcaBD.Tests
             KSlSelca client = Connect();
             client.Dispose();
             Assert.Throws<COMException>(() => client.GenerarRMT(new object[0]));
+            server.Restart();
         }
     }
 }
