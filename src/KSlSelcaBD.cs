@@ -50,7 +50,7 @@ namespace KSlSelcaBD
         #endregion
 
         /// <summary>
-        /// Text appended to communication and timeout errors in the methods that do not reconnect.
+        /// Text appended to communication and timeout errors whose call is not sent again.
         /// </summary>
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         #region "Funciones para el Appserver"
@@ -84,16 +84,11 @@ namespace KSlSelcaBD
                 }
                 return rta;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
+                // The server may already have applied the delta, so it is not sent again.
                 InicializaServer();
-                rta = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (rta == null)
-                {
-                    return DBNull.Value;
-                }
-
-                return rta;
+                throw new COMException(ex.GetType().FullName + this.Message);
             }
             catch (Exception generalEx)
             {
@@ -583,15 +578,11 @@ namespace KSlSelcaBD
                 pDataOUT = rta;
                 return result;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
+                // The server may already have run the statement, so it is not sent again.
                 InicializaServer();
-                object[] parameters = (object[])pDataIN;
-                object[] rta;
-                int result;
-                result = com.EjecutarSQL(parameters, out rta, out pStError);
-                pDataOUT = rta;
-                return result;
+                throw new COMException(ex.GetType().FullName + "  " + this.Message);
             }
             catch (Exception generalEx)
             {

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using KSlSelcaBD;
@@ -74,6 +75,18 @@ namespace KSlSelcaBD.Tests
             return (object[])dataOut;
         }
 
+        /// <summary>
+        /// Creates TABLE (ID, NAME), each insert into which runs for over a second on the server,
+        /// and makes the client's next call time out long before that.
+        /// </summary>
+        void SlowDown(KSlSelca client, string table)
+        {
+            Sql(client, "CREATE TABLE IF NOT EXISTS N AS WITH RECURSIVE C(X) AS (SELECT 1 UNION ALL SELECT X + 1 FROM C WHERE X < 12000) SELECT X FROM C;" +
+                        "CREATE TABLE " + table + " (ID, NAME); CREATE TRIGGER " + table + "_SLOW AFTER INSERT ON " + table + " BEGIN SELECT COUNT(*) FROM N a, N b; END");
+            object channel = typeof(KSlSelca).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+            ((IContextChannel)channel).OperationTimeout = TimeSpan.FromMilliseconds(200);
+        }
+
         [Fact]
         public void ProgramLoginAcceptsOnlyTheRightPassword()
         {
@@ -140,6 +153,10 @@ namespace KSlSelcaBD.Tests
             Assert.Equal(new object[] { 1L, "x", 2L, null }, (object[])dataOut);
             Assert.Equal(-1, client.EjecutarSQL(new object[] { "SELEC 1" }, out dataOut, out error));
             Assert.Contains("syntax error", error);
+
+            SlowDown(client, "S7");
+            Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "INSERT INTO S7 VALUES (1, 'x')" }, out dataOut, out error));
+            Assert.Equal(new object[] { 1L }, Sql(client, "SELECT COUNT(*) FROM S7"));
         }
 
         [Fact]
@@ -177,6 +194,10 @@ namespace KSlSelcaBD.Tests
             Assert.Equal(1, parameters);
             Assert.Equal("", appServer.AS_DataRequest("T9", DBNull.Value));
             Assert.Equal("a\nb", appServer.AS_DataRequest("T9", new object[] { "a", "b" }));
+
+            SlowDown(client, "S9");
+            Assert.Throws<COMException>(() => appServer.AS_ApplyUpdates("S9", packet, -1, out count, ref ownerData));
+            Assert.Equal(new object[] { 1L }, Sql(client, "SELECT COUNT(*) FROM S9"));
         }
 
         [Fact]
@@ -185,7 +206,10 @@ namespace KSlSelcaBD.Tests
             KSlSelca client = Connect();
             KSlSelca noReconnect = Connect();
             server.Restart();
-            Assert.Single(Sql(client, "SELECT 1"));
+            object ownerData = null, parameters = DBNull.Value;
+            int count;
+            ((IAppServer)client).AS_GetRecords("SALIDAS", 0, out count, 0, "SELECT 1", ref parameters, ref ownerData);
+            Assert.Equal(1, count);
             Exception ex = Assert.Throws<COMException>(() => noReconnect.BuscarFechaServidor());
             Assert.Contains("El tiempo de inactividad", ex.Message);
         }
