@@ -688,7 +688,7 @@ namespace KSlSelcaBD
                 }
                 else
                 {
-                    ((System.ServiceModel.ICommunicationObject)((System.ServiceModel.IClientChannel)(this.com))).Close();
+                    ((System.ServiceModel.IClientChannel)(this.com)).Close();
                 }
             }
         }
