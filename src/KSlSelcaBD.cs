@@ -490,8 +490,7 @@ namespace KSlSelcaBD
             try
             {
                 object[] parameters = (object[])pDataIN;                
-                int rta = com.GenerarRMT(parameters);                             
-                return rta;
+                return com.GenerarRMT(parameters);
             }
 
             catch (System.ServiceModel.FaultException ex)
@@ -558,8 +557,7 @@ namespace KSlSelcaBD
             {
                 object[] parameters = (object[])pDataIN;
                 object[] rta;
-                int result;
-                result = com.EjecutarSQL(parameters, out rta, out pStError);
+                int result = com.EjecutarSQL(parameters, out rta, out pStError);
                 pDataOUT = rta;
                 return result;
             }
@@ -573,8 +571,7 @@ namespace KSlSelcaBD
                 InicializaServer();
                 object[] parameters = (object[])pDataIN;
                 object[] rta;
-                int result;
-                result = com.EjecutarSQL(parameters, out rta, out pStError);
+                int result = com.EjecutarSQL(parameters, out rta, out pStError);
                 pDataOUT = rta;
                 return result;
             }
