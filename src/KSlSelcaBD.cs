@@ -643,8 +643,8 @@ namespace KSlSelcaBD
             Set_Appserver(g_valueA, g_valueB);
             // A login result of 1 is treated as a failed re-login, and its error text is raised to
             // the COM caller. A CommunicationException or TimeoutException during this login is
-            // caught inside ProgramLogin and returns 0, so it does not stop the retry that
-            // follows.
+            // caught inside ProgramLogin and returns 0, so it does not stop the retry or the
+            // error that follows.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
